@@ -113,7 +113,7 @@ namespace SQLPermissionsExtractor.PL
             MemoryStream streamToLoad = new MemoryStream(Encoding.UTF8.GetBytes(Properties.Resources.ActiproSoftware_SQL));
             syntaxEditor1.Document.LoadLanguageFromXml(streamToLoad, 0);
             SettingsPath = GetSettingsPath();
-            ServersFile = SettingsPath + "\\servers.xml";
+            ServersFile = ServersFilePath;
             LoadServers();
         }
 
@@ -506,13 +506,24 @@ namespace SQLPermissionsExtractor.PL
             }
         }
 
-        private string GetSettingsPath()
+        internal static string GetSettingsPath()
         {
-            using (Log.InfoCall())
+            using (TracerX.Logger.GetLogger("SQLPermissionsExtractor").InfoCall())
             {
                 // Settings live under the per-user local application data folder.
                 string appdata = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                 return Path.Combine(Path.Combine(appdata, "Melretro"), "SQL permissions extractor");
+            }
+        }
+
+        /// <summary>
+        /// The saved servers file, which Form_ServerInfo writes and LoadServers reads.
+        /// </summary>
+        internal static string ServersFilePath
+        {
+            get
+            {
+                return GetSettingsPath() + "\\servers.xml";
             }
         }
 
