@@ -112,7 +112,7 @@ namespace SQLPermissionsExtractor.Tests
         public static void Raise(object form, string handler)
         {
             MethodInfo method = form.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic);
-            method.Invoke(form, new object[] { null, EventArgs.Empty });
+            method.Invoke(form, new object[] { null, method.GetParameters()[1].ParameterType == typeof(EventArgs) ? EventArgs.Empty : null });
         }
 
         /// <summary>
@@ -130,22 +130,21 @@ namespace SQLPermissionsExtractor.Tests
                 foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && handled.Add(f)).ToList())
                 {
                     seen.Add(form.Text);
-                    try
+                    Action<Form> answer = seen.Count <= answers.Length ? answers[seen.Count - 1] : f => f.Close();
+                    // Answered after this tick returns, so that the timer goes on answering the
+                    // windows that this answer opens.
+                    form.BeginInvoke((Action)(() =>
                     {
-                        if (seen.Count <= answers.Length)
+                        try
                         {
-                            answers[seen.Count - 1](form);
+                            answer(form);
                         }
-                        else
+                        catch (Exception exc)
                         {
+                            failure = failure ?? exc;
                             form.Close();
                         }
-                    }
-                    catch (Exception exc)
-                    {
-                        failure = failure ?? exc;
-                        form.Close();
-                    }
+                    }));
                 }
             };
             timer.Start();
