@@ -128,7 +128,6 @@ namespace SQLPermissionsExtractor.PL
             this._CancelBtn.Size = new Size(100, 25);
             this._CancelBtn.TabIndex = 7;
             this._CancelBtn.Text = "Cancel";
-            this._CancelBtn.Click += new System.EventHandler(this._CancelBtn_Click);
             // 
             // Form_Options
             // 

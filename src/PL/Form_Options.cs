@@ -24,7 +24,7 @@ namespace SQLPermissionsExtractor.PL
             InitializeComponent();
             using (Log.InfoCall())
             {
-                List<string> databases = conn != null ? SQLhelper.GetDatabases(conn, principal) : null;
+                List<string> databases = SQLhelper.GetDatabases(conn, principal);
                 List<string> chosen = sameServerAndPrincipal ? GlobalStatic.DatabaseAccessList : null;
                 _DatabasesChLBx.BeginUpdate();
                 foreach (string database in databases ?? new List<string>())
@@ -64,12 +64,6 @@ namespace SQLPermissionsExtractor.PL
                 DialogResult = DialogResult.OK;
                 Close();
             }
-        }
-
-        private void _CancelBtn_Click(object sender, EventArgs e)
-        {
-            DialogResult = DialogResult.Cancel;
-            Close();
         }
 
         #endregion

@@ -133,7 +133,6 @@ namespace SQLPermissionsExtractor.PL
             this._CancelBtn.Size = new Size(100, 25);
             this._CancelBtn.TabIndex = 6;
             this._CancelBtn.Text = "Cancel";
-            this._CancelBtn.Click += new System.EventHandler(this._CancelBtn_Click);
             // 
             // Form_ServerInfo
             // 

@@ -38,12 +38,9 @@ namespace SQLPermissionsExtractor.PL
             if (selectedServer != null)
             {
                 _ServerNameTxBx.Text = selectedServer.ServerName;
-                if ((int)selectedServer.AuthenticationType < _AuthenticationCmBx.Items.Count)
-                {
-                    type = selectedServer.AuthenticationType;
-                }
+                type = selectedServer.AuthenticationType;
                 _UserNameTxBx.Text = selectedServer.UserName;
-                _PasswordTxBx.Text = selectedServer.EncryptedPassword != null ? selectedServer.Password : "";
+                _PasswordTxBx.Text = selectedServer.Password;
                 _RememberPasswordChBx.Checked = _PasswordTxBx.Text.Length > 0;
             }
             _AuthenticationCmBx.SelectedIndex = (int)type;
@@ -97,12 +94,6 @@ namespace SQLPermissionsExtractor.PL
                 DialogResult = DialogResult.OK;
                 Close();
             }
-        }
-
-        private void _CancelBtn_Click(object sender, EventArgs e)
-        {
-            DialogResult = DialogResult.Cancel;
-            Close();
         }
 
         #endregion
