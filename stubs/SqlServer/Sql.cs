@@ -5,545 +5,1029 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 
-namespace SqlServerStandIn
+namespace SqlServerStandIn;
+
+/// <summary>
+/// An error that reaches the client with SQL Server's message number and severity.
+/// </summary>
+class SqlError : Exception
 {
-    class SqlErr : Exception
+    public readonly int Number;
+    public readonly byte Class;
+    public int Line;
+
+    public SqlError(int number, string message, byte errorClass = 16) : base(message)
     {
-        public int Num, Line; public byte Class;
-        public SqlErr(int num, string msg, byte cls = 16) : base(msg) { Num = num; Class = cls; }
+        Number = number;
+        Class = errorClass;
     }
 
-    interface IOut { void Rows(string[] names, string types, List<object[]> rows); void Db(string db, string old); void Done(long count); }
+    public static SqlError NotFound(string what) => new SqlError(15151, $"Cannot {what}, because it does not exist or you do not have permission.");
+}
 
-    class Session { public string Db = "master", LoginDb = "master"; }
+/// <summary>
+/// The client's connection, to which statements send their results.
+/// </summary>
+interface IResultSink
+{
+    void SendRows(string[] names, ColumnType[] types, List<object[]> rows);
+    void SendDatabaseChange(string database, string oldDatabase);
+    void SendDone(long rowCount); // -1 for a statement without rows
+}
 
-    class Ctx
+class Session
+{
+    public string Database = "master";
+    public string LoginDatabase = "master"; // where a reset connection goes back to
+}
+
+class QueryContext
+{
+    public Catalog Catalog;
+    public Session Session;
+    public IResultSink Output;
+    public Dictionary<string, object> Parameters = new(StringComparer.OrdinalIgnoreCase);
+
+    public Database CurrentDatabase => Catalog.FindDatabase(Session.Database);
+}
+
+/// <summary>
+/// A parsed statement; running it returns the number of rows it selected, or -1.
+/// </summary>
+delegate long Statement(QueryContext context);
+
+/// <summary>
+/// A compiled expression: its value for a combined row (one row of each source table).
+/// </summary>
+delegate object RowValue(object[][] row);
+
+enum TokenKind
+{
+    Identifier,
+    QuotedIdentifier,
+    String,
+    Number,
+    Variable,
+    Operator,
+    End
+}
+
+class Token
+{
+    public TokenKind Kind;
+    public string Text;
+    public int Line;
+    public object Value; // of a string or a number
+}
+
+enum ExpressionKind
+{
+    Literal,
+    Parameter,
+    Column,
+    Function,
+    Cast,
+    Binary,
+    In,
+    Star
+}
+
+class Expression
+{
+    public ExpressionKind Kind;
+    public string Name; // of a parameter, column or function, or the operator
+    public string Qualifier; // the table or alias in front of a column or a star
+    public object Value;
+    public string CastType;
+    public int CastLength;
+    public List<Expression> Arguments = new();
+}
+
+class SelectItem
+{
+    public Expression Expression;
+    public string Alias;
+}
+
+class TableReference
+{
+    public List<string> Name;
+    public string Alias;
+    public Expression JoinCondition; // null for the first table
+}
+
+class Source
+{
+    public string Alias;
+    public Table Table;
+}
+
+class Lexer
+{
+    readonly string text;
+    int position;
+    int line = 1;
+
+    Lexer(string text) => this.text = text;
+
+    public static List<Token> Tokenize(string text) => new Lexer(text).ReadTokens();
+
+    // '\0' past the end.
+    char Peek(int offset = 0) => position + offset < text.Length ? text[position + offset] : '\0';
+
+    List<Token> ReadTokens()
     {
-        public Catalog C; public Session S; public IOut O;
-        public Dictionary<string, object> P = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-        public Db D => C.Db(S.Db);
-    }
-
-    // Token kinds: i identifier, q [quoted], s string, n number, v @var, o operator, e end.
-    class Tok { public char K; public string S; public int Line; public object V; }
-    // Expression kinds: l literal, p @param, c column, f function, b binary, i IN, n IS NULL, ! NOT, * star.
-    class E { public char K; public object V; public string Q, N; public List<E> A = new List<E>(); }
-    class Src { public string Alias; public Table T; }
-
-    class Sql
-    {
-        List<Tok> t; int i;
-        static readonly HashSet<string> Reserved = new HashSet<string>(("SELECT FROM WHERE JOIN INNER LEFT RIGHT FULL CROSS OUTER ON AND OR NOT IN IS AS ORDER " +
-            "GROUP BY HAVING UNION LIKE DISTINCT TOP NULL ASC DESC USE CREATE ALTER EXEC EXECUTE GRANT DENY REVOKE SET GO").Split(' '), StringComparer.OrdinalIgnoreCase);
-        Tok P => t[i];
-        string S(int k) => i + k < t.Count ? t[i + k].S : "";
-        bool Is(string w) => (P.K == 'i' || P.K == 'o') && string.Equals(P.S, w, StringComparison.OrdinalIgnoreCase);
-        bool Acc(string w) { if (!Is(w)) return false; i++; return true; }
-        void Exp(string w) { if (!Acc(w)) throw Syn(); }
-        SqlErr Syn() => Err(102, $"Incorrect syntax near '{(P.K == 'e' && i > 0 ? t[i - 1] : P).S}'.");
-        static SqlErr Err(int n, string m) => new SqlErr(n, m);
-        bool Word => P.K == 'q' || P.K == 'i' && !Reserved.Contains(P.S);
-        string Name() { if (!Word) throw Syn(); return t[i++].S; }
-        List<string> Parts() { var l = new List<string> { Name() }; while (Acc(".")) l.Add(Is(".") ? "" : Name()); return l; }
-
-        static List<Tok> Lex(string s)
+        var tokens = new List<Token>();
+        while (true)
         {
-            var r = new List<Tok>(); int i = 0, line = 1;
-            while (true)
+            SkipSpaceAndComments();
+            var token = new Token { Line = line };
+            tokens.Add(token);
+            if (position >= text.Length)
             {
-                while (i < s.Length)
-                    if (s[i] == '\n') { line++; i++; }
-                    else if (char.IsWhiteSpace(s[i])) i++;
-                    else if (s[i] == '-' && i + 1 < s.Length && s[i + 1] == '-') while (i < s.Length && s[i] != '\n') i++;
-                    else if (s[i] == '/' && i + 1 < s.Length && s[i + 1] == '*')
-                    {
-                        int j = s.IndexOf("*/", i + 2); j = j < 0 ? s.Length : j + 2;
-                        line += s.Substring(i, j - i).Count(c => c == '\n'); i = j;
-                    }
-                    else break;
-                var k = new Tok { Line = line }; r.Add(k);
-                if (i >= s.Length) { k.K = 'e'; k.S = ""; return r; }
-                char c0 = s[i]; int st = i;
-                if ((c0 == 'N' || c0 == 'n') && i + 1 < s.Length && s[i + 1] == '\'') c0 = s[++i];
-                if (c0 == '\'' || c0 == '[' || c0 == '"')
-                {
-                    char close = c0 == '[' ? ']' : c0; var sb = new StringBuilder(); i++;
-                    while (true)
-                    {
-                        if (i >= s.Length) throw Err(105, $"Unclosed quotation mark after the character string '{sb}'.");
-                        if (s[i] == close) { if (i + 1 < s.Length && s[i + 1] == close) { sb.Append(close); i += 2; continue; } i++; break; }
-                        if (s[i] == '\n') line++;
-                        sb.Append(s[i++]);
-                    }
-                    k.K = c0 == '\'' ? 's' : 'q'; k.S = sb.ToString(); continue;
-                }
-                if (char.IsDigit(c0))
-                {
-                    while (i < s.Length && (char.IsDigit(s[i]) || s[i] == '.')) i++;
-                    var n = s.Substring(st, i - st); k.K = 'n';
-                    k.V = n.Contains('.') ? decimal.Parse(n, CultureInfo.InvariantCulture) : long.TryParse(n, out var lv) && lv <= int.MaxValue ? (int)lv : (object)lv;
-                }
-                else if (c0 == '@' || c0 == '_' || c0 == '#' || char.IsLetter(c0))
-                {
-                    i++; while (i < s.Length && (char.IsLetterOrDigit(s[i]) || "_@#$".IndexOf(s[i]) >= 0)) i++;
-                    k.K = c0 == '@' ? 'v' : 'i';
-                }
-                else { k.K = 'o'; i += i + 1 < s.Length && new[] { "<>", "!=", "<=", ">=", "::" }.Contains(s.Substring(i, 2)) ? 2 : 1; }
-                k.S = s.Substring(st, i - st);
+                token.Kind = TokenKind.End;
+                token.Text = "";
+                return tokens;
             }
-        }
-
-        // Parses the whole batch first (syntax errors run nothing), then runs statement by statement.
-        public static void Run(Ctx x, string sql)
-        {
-            int line = 1;
-            try
+            int start = position;
+            char first = Peek();
+            if ((first is 'N' or 'n') && Peek(1) == '\'')
             {
-                var p = new Sql { t = Lex(sql) }; var st = new List<Func<Ctx, long>>(); var lines = new List<int>();
-                while (true)
-                {
-                    while (p.Acc(";")) { }
-                    if (p.P.K == 'e') break;
-                    line = p.P.Line; lines.Add(line); st.Add(p.Stmt());
-                }
-                for (int k = 0; k < st.Count; k++) { line = lines[k]; long n = st[k](x); x.O?.Done(n); }
+                position++;
+                first = '\'';
             }
-            catch (SqlErr e) { if (e.Line == 0) e.Line = line; throw; }
-        }
-
-        Dictionary<string, E> Opts()
-        {
-            var o = new Dictionary<string, E>(StringComparer.OrdinalIgnoreCase);
-            if (Acc("WITH"))
-                do
-                {
-                    var k = Name(); Exp("="); o[k] = Prim();
-                    while (Acc("HASHED") || Acc("MUST_CHANGE")) { }
-                } while (Acc(","));
-            return o;
-        }
-
-        static object Opt(Ctx x, Dictionary<string, E> o, string k) => !o.TryGetValue(k, out var e) ? null : e.K == 'c' ? e.N : Eval(x, e);
-        static object Eval(Ctx x, E e) => Bind(x, e, new List<Src>(), out _)(new object[0][]);
-        static Func<Ctx, long> Do(Action<Ctx> a) => x => { a(x); return -1; };
-
-        Func<Ctx, long> Stmt()
-        {
-            if (Is("SELECT")) return Select().Exec;
-            if (Acc("USE"))
+            if (first is '\'' or '[' or '"')
             {
-                var n = Name();
-                return Do(x =>
-                {
-                    var d = x.C.Db(n) ?? throw Err(911, $"Database '{n}' does not exist. Make sure that the name is entered correctly.");
-                    var old = x.S.Db; x.S.Db = d.Name; x.O?.Db(d.Name, old);
-                });
+                token.Kind = first == '\'' ? TokenKind.String : TokenKind.QuotedIdentifier;
+                token.Text = ReadQuoted(first == '[' ? ']' : first);
+                token.Value = token.Kind == TokenKind.String ? token.Text : null;
+                continue;
             }
-            if (Acc("SET")) { Name(); if (!Acc("ON") && !Acc("OFF")) Prim(); return Do(x => { }); }
-            if (Acc("EXEC") || Acc("EXECUTE"))
+            if (char.IsDigit(first))
             {
-                var n = Parts().Last(); var a = new List<E>();
-                if ("snv".IndexOf(P.K) >= 0)
-                    do { if (P.K == 'v' && S(1) == "=") i += 2; a.Add(Prim()); } while (Acc(","));
-                return Do(x => Proc(x, n, a.Select(e => Eval(x, e)).ToList()));
+                while (char.IsDigit(Peek()) || Peek() == '.')
+                    position++;
+                token.Kind = TokenKind.Number;
+                token.Value = ParseNumber(text.Substring(start, position - start));
             }
-            if (Acc("CREATE"))
+            else if (first is '@' or '_' or '#' || char.IsLetter(first))
             {
-                if (Acc("DATABASE")) { var n = Name(); return Do(x => x.C.CreateDb(n)); }
-                if (Acc("LOGIN"))
-                {
-                    var n = Name(); bool win = Acc("FROM"); if (win) Exp("WINDOWS");
-                    var o = Opts(); if (!win && !o.ContainsKey("PASSWORD")) throw Syn();
-                    return Do(x => x.C.CreateLogin(n, win ? "U" : "S", win ? null : ToStr(Opt(x, o, "PASSWORD")), ToStr(Opt(x, o, "DEFAULT_DATABASE"))));
-                }
-                if (Acc("USER"))
-                {
-                    var u = Name(); string l = u;
-                    if (Acc("FOR") || Acc("FROM")) { Exp("LOGIN"); l = Name(); }
-                    var o = Opts();
-                    return Do(x => CreateUser(x, u, l, ToStr(Opt(x, o, "DEFAULT_SCHEMA"))));
-                }
-                bool role = Acc("ROLE");
-                if (role || Acc("SCHEMA"))
-                {
-                    var n = Name(); string ow = Acc("AUTHORIZATION") ? Name() : null;
-                    return Do(x => CreateRoleOrSchema(x, !role, n, ow));
-                }
-                if (Acc("TABLE"))
-                {
-                    var n = Parts(); if (!Is("(")) throw Syn();
-                    for (int depth = 0; ; i++)
-                    {
-                        if (P.K == 'e') throw Syn();
-                        depth += Is("(") ? 1 : Is(")") ? -1 : 0;
-                        if (depth == 0) { i++; break; }
-                    }
-                    return Do(x => CreateTable(x, n));
-                }
-                throw Syn();
-            }
-            if (Acc("ALTER"))
-            {
-                if (Acc("LOGIN"))
-                {
-                    var n = Name(); bool dis = !Acc("ENABLE"); if (dis) Exp("DISABLE");
-                    return Do(x => (x.C.Login(n) ?? throw Err(15151, $"Cannot alter the login '{n}', because it does not exist or you do not have permission."))[5] = dis);
-                }
-                if (Acc("AUTHORIZATION"))
-                {
-                    Exp("ON"); Exp("SCHEMA"); Exp("::"); var s = Name(); Exp("TO"); var p = Name();
-                    return Do(x =>
-                    {
-                        var d = x.D;
-                        var r = d.Schemas.Find(0, s) ?? throw Err(15151, $"Cannot find the schema '{s}', because it does not exist or you do not have permission.");
-                        r[2] = DbPrincipal(d, p)[1];
-                    });
-                }
-                bool srv = Acc("SERVER");
-                if (Acc("ROLE"))
-                {
-                    var r = Name(); Exp("ADD"); Exp("MEMBER"); var m = Name();
-                    return Do(x => { if (srv) AddSrvRole(x, m, r); else AddRole(x, r, m); });
-                }
-                throw Syn();
-            }
-            bool deny = Is("DENY"), rev = Is("REVOKE");
-            if (deny || rev || Is("GRANT"))
-            {
-                i++; var perms = new List<string>();
-                do
-                {
-                    var w = new List<string>();
-                    while (P.K == 'i' && !Is("ON") && !Is("TO") && !Is("FROM")) w.Add(t[i++].S.ToUpperInvariant());
-                    if (w.Count == 0) throw Syn();
-                    perms.Add(string.Join(" ", w));
-                } while (Acc(","));
-                string kind = null; List<string> on = null;
-                if (Acc("ON"))
-                {
-                    kind = "OBJECT";
-                    if (S(1) == "::") { kind = Name().ToUpperInvariant(); i++; if (kind != "OBJECT" && kind != "SCHEMA" && kind != "DATABASE") throw Err(102, $"Incorrect syntax near '{kind}'."); }
-                    on = Parts();
-                }
-                if (!Acc("TO") && !(rev && Acc("FROM"))) throw Syn();
-                var to = new List<string>(); do to.Add(Name()); while (Acc(","));
-                bool wgo = Acc("WITH"); if (wgo) { Exp("GRANT"); Exp("OPTION"); }
-                Acc("CASCADE"); if (Acc("AS")) Name();
-                string st = rev ? null : deny ? "D" : wgo ? "W" : "G", sd = rev ? null : deny ? "DENY" : wgo ? "GRANT_WITH_GRANT_OPTION" : "GRANT";
-                return Do(x => { foreach (var g in to) foreach (var p in perms) Grant(x, p, kind, on, g, st, sd); });
-            }
-            throw Syn();
-        }
-
-        public static void Proc(Ctx x, string n, List<object> a)
-        {
-            string A(int k) => k < a.Count ? ToStr(a[k]) : throw Err(201, $"Procedure or function '{n}' expects parameter {k + 1}, which was not supplied.");
-            switch (n.ToLowerInvariant())
-            {
-                case "sp_addsrvrolemember": AddSrvRole(x, A(0), A(1)); break;
-                case "sp_addrolemember": AddRole(x, A(0), A(1)); break;
-                default: throw Err(2812, $"Could not find stored procedure '{n}'.");
-            }
-        }
-
-        static void AddSrvRole(Ctx x, string login, string role)
-        {
-            var l = x.C.Login(login) ?? throw Err(15007, $"'{login}' is not a valid login or you do not have permission.");
-            var r = x.C.Role(role) ?? throw Err(15151, $"Cannot alter the server role '{role}', because it does not exist or you do not have permission.");
-            Catalog.AddMember(x.C.SrvMembers, (int)r[1], (int)l[1]);
-        }
-
-        static void AddRole(Ctx x, string role, string member)
-        {
-            var d = x.D; var r = d.P(role);
-            if (r == null || (string)r[2] != "R") throw Err(15151, $"Cannot alter the role '{role}', because it does not exist or you do not have permission.");
-            var m = d.P(member) ?? throw Err(15151, $"Cannot add the principal '{member}', because it does not exist or you do not have permission.");
-            Catalog.AddMember(d.Members, (int)r[1], (int)m[1]);
-        }
-
-        static object[] DbPrincipal(Db d, string n) => d.P(n) ?? throw Err(15151, $"Cannot find the user '{n}', because it does not exist or you do not have permission.");
-
-        static void CreateUser(Ctx x, string u, string ln, string schema)
-        {
-            var d = x.D;
-            if (d.P(u) != null) throw Err(15023, $"User, group, or role '{u}' already exists in the current database.");
-            var l = x.C.Login(ln) ?? throw Err(15007, $"'{ln}' is not a valid login or you do not have permission.");
-            if (d.Principals.Find(6, l[2]) != null) throw Err(15063, "The login already has an account under a different user name.");
-            string ty = (string)l[3]; int id = d.Next++;
-            d.Principals.Rows.Add(new object[] { u, id, ty, Catalog.Desc(ty, false), schema ?? (ty == "G" ? null : "dbo"), null, l[2] });
-            d.Perms.Rows.Add(new object[] { 0, "DATABASE", 0, 0, id, 1, "CONNECT", "G", "GRANT" });
-        }
-
-        static void CreateRoleOrSchema(Ctx x, bool schema, string n, string ow)
-        {
-            var d = x.D; int owner = ow == null ? 1 : (int)DbPrincipal(d, ow)[1];
-            if (schema)
-            {
-                if (d.Schemas.Find(0, n) != null) throw Err(2714, $"There is already an object named '{n}' in the database.");
-                d.Schemas.Rows.Add(new object[] { n, d.NextSchema++, owner });
+                position++;
+                while (char.IsLetterOrDigit(Peek()) || "_@#$".IndexOf(Peek()) >= 0)
+                    position++;
+                token.Kind = first == '@' ? TokenKind.Variable : TokenKind.Identifier;
             }
             else
             {
-                if (d.P(n) != null) throw Err(15023, $"User, group, or role '{n}' already exists in the current database.");
-                d.Principals.Rows.Add(new object[] { n, d.Next++, "R", "DATABASE_ROLE", null, owner, null });
+                string pair = first.ToString() + Peek(1);
+                position += pair == "<>" || pair == "::" ? 2 : 1;
+                token.Kind = TokenKind.Operator;
             }
+            token.Text = text.Substring(start, position - start);
         }
+    }
 
-        static void CreateTable(Ctx x, List<string> n)
+    void SkipSpaceAndComments()
+    {
+        while (position < text.Length)
         {
-            int c = n.Count; string sn = c > 1 && n[c - 2] != "" ? n[c - 2] : "dbo";
-            var d = c > 2 ? x.C.Db(n[c - 3]) ?? throw Err(2702, $"Database '{n[c - 3]}' does not exist.") : x.D;
-            var s = d.Schemas.Find(0, sn) ?? throw Err(2760, $"The specified schema name \"{sn}\" either does not exist or you do not have permission to use it.");
-            if (Obj(d, n) != null) throw Err(2714, $"There is already an object named '{n[c - 1]}' in the database.");
-            d.Objects.Rows.Add(new object[] { n[c - 1], x.C.NextObject(), s[1], "U", "USER_TABLE" });
-        }
-
-        static object[] Obj(Db d, List<string> n)
-        {
-            var s = d.Schemas.Find(0, n.Count > 1 && n[n.Count - 2] != "" ? n[n.Count - 2] : "dbo");
-            return s == null ? null : d.Objects.Rows.FirstOrDefault(r => Catalog.Eq(r[0], n.Last()) && (int)r[2] == (int)s[1]);
-        }
-
-        static void Grant(Ctx x, string perm, string kind, List<string> on, string g, string st, string sd)
-        {
-            if (kind == null && Catalog.ServerScope.Contains(perm))
+            if (Peek() == '-' && Peek(1) == '-')
             {
-                if (!Catalog.Eq(x.S.Db, "master")) throw Err(4621, "Permissions at the server scope can only be granted when the current database is master");
-                var l = x.C.Logins.Find(0, g) ?? throw Err(15151, $"Cannot find the login '{g}', because it does not exist or you do not have permission.");
-                Catalog.SetPerm(x.C.SrvPerms, new object[] { 100, "SERVER", 0, l[1], 1, perm, st, sd }, new[] { 0, 2, 3, 5 });
+                while (position < text.Length && Peek() != '\n')
+                    position++;
+            }
+            else if (char.IsWhiteSpace(Peek()))
+            {
+                if (Peek() == '\n')
+                    line++;
+                position++;
+            }
+            else
+            {
                 return;
             }
-            var d = x.D; int cls = 0, major = 0;
-            if (kind == "SCHEMA")
-            {
-                cls = 3; major = (int)(d.Schemas.Find(0, on.Last()) ?? throw Err(15151, $"Cannot find the schema '{on.Last()}', because it does not exist or you do not have permission."))[1];
-            }
-            else if (kind == "OBJECT")
-            {
-                cls = 1; major = (int)(Obj(d, on) ?? throw Err(15151, $"Cannot find the object '{on.Last()}', because it does not exist or you do not have permission."))[1];
-            }
-            var p = DbPrincipal(d, g);
-            Catalog.SetPerm(d.Perms, new object[] { cls, cls == 0 ? "DATABASE" : cls == 1 ? "OBJECT_OR_COLUMN" : "SCHEMA", major, 0, p[1], 1, perm, st, sd }, new[] { 0, 2, 3, 4, 6 });
         }
+    }
 
-        class Sel
+    // 'string', [name] or "name"; a doubled closing character stands for itself.
+    string ReadQuoted(char close)
+    {
+        var value = new StringBuilder();
+        position++;
+        while (true)
         {
-            public E Where;
-            public List<E> Items = new List<E>(), On = new List<E>(), Ord = new List<E>();
-            public List<string> Als = new List<string>(), TAl = new List<string>(); public List<bool> Desc = new List<bool>();
-            public List<List<string>> Tabs = new List<List<string>>();
-
-            public long Exec(Ctx x)
+            if (position >= text.Length)
+                throw new SqlError(105, $"Unclosed quotation mark after the character string '{value}'.");
+            char next = text[position++];
+            if (next == close)
             {
-                var src = new List<Src>(); var rows = new List<object[][]> { new object[0][] };
-                for (int k = 0; k < Tabs.Count; k++)
-                {
-                    var tb = x.C.Resolve(Tabs[k], x.S.Db) ?? throw Err(208, $"Invalid object name '{string.Join(".", Tabs[k])}'.");
-                    src.Add(new Src { Alias = TAl[k] ?? Tabs[k].Last(), T = tb });
-                    var on = On[k] == null ? null : Bind(x, On[k], src, out _);
-                    rows = rows.SelectMany(c => tb.Rows.Select(r => c.Concat(new[] { r }).ToArray())).Where(c => on == null || on(c) is true).ToList();
-                }
-                if (Where != null) { var w = Bind(x, Where, src, out _); rows = rows.Where(c => w(c) is true).ToList(); }
-                var names = new List<string>(); var types = new StringBuilder(); var fs = new List<Func<object[][], object>>();
-                for (int k = 0; k < Items.Count; k++)
-                {
-                    var e = Items[k];
-                    if (e.K != '*') { fs.Add(Bind(x, e, src, out var ty)); types.Append(ty); names.Add(Als[k] ?? (e.K == 'c' ? e.N : "")); continue; }
-                    int before = fs.Count;
-                    for (int s = 0; s < src.Count; s++)
-                        if (e.Q == null || Catalog.Eq(src[s].Alias, e.Q))
-                            for (int c = 0; c < src[s].T.Cols.Length; c++)
-                            {
-                                int a = s, b = c; fs.Add(r => r[a][b]); names.Add(src[s].T.Cols[c]); types.Append(src[s].T.Types[c]);
-                            }
-                    if (fs.Count == before) throw Err(4104, $"The multi-part identifier \"{e.Q}\" could not be bound.");
-                }
-                IEnumerable<object[][]> q = rows; IOrderedEnumerable<object[][]> oq = null;
-                var cmp = Comparer<object>.Create((a, b) => Cmp(a, b) ?? (a == null ? (b == null ? 0 : -1) : 1));
-                for (int k = 0; k < Ord.Count; k++)
-                {
-                    var o = Ord[k]; int ix = o.K == 'c' && o.Q == null ? names.FindIndex(z => Catalog.Eq(z, o.N)) : -1;
-                    var f = ix >= 0 ? fs[ix] : Bind(x, o, src, out _);
-                    oq = oq == null ? (Desc[k] ? q.OrderByDescending(f, cmp) : q.OrderBy(f, cmp)) : Desc[k] ? oq.ThenByDescending(f, cmp) : oq.ThenBy(f, cmp);
-                }
-                var res = (oq ?? q).Select(c => fs.Select(f => f(c)).ToArray());
-                var list = res.ToList();
-                x.O?.Rows(names.ToArray(), types.ToString(), list);
-                return list.Count;
+                if (Peek() != close)
+                    return value.ToString();
+                position++;
             }
+            else if (next == '\n')
+            {
+                line++;
+            }
+            value.Append(next);
         }
+    }
 
-        Sel Select()
+    static object ParseNumber(string text)
+    {
+        if (text.IndexOf('.') >= 0)
+            return decimal.Parse(text, CultureInfo.InvariantCulture);
+        if (long.TryParse(text, out long value) && value <= int.MaxValue)
+            return (int)value;
+        return value;
+    }
+}
+
+class Parser
+{
+    static readonly HashSet<string> ReservedWords = new(
+        ("SELECT FROM WHERE JOIN INNER LEFT RIGHT FULL CROSS OUTER ON AND OR NOT IN IS AS ORDER GROUP BY HAVING UNION LIKE "
+        + "DISTINCT TOP NULL ASC DESC USE CREATE ALTER EXEC EXECUTE GRANT DENY REVOKE SET GO").Split(' '),
+        StringComparer.OrdinalIgnoreCase);
+    readonly List<Token> tokens;
+    int position;
+
+    public Parser(List<Token> tokens) => this.tokens = tokens;
+
+    public int CurrentLine => Current.Line;
+
+    Token Current => tokens[position];
+
+    bool AtName => At(TokenKind.QuotedIdentifier) || At(TokenKind.Identifier) && !ReservedWords.Contains(Current.Text);
+
+    public bool AtEndOfBatch()
+    {
+        while (Is(";"))
+            position++;
+        return At(TokenKind.End);
+    }
+
+    public Statement ParseStatement()
+    {
+        if (Is("SELECT"))
+            return ParseSelect().Execute;
+        Action<QueryContext> command = ParseCommand();
+        return context =>
         {
-            Exp("SELECT"); var s = new Sel();
+            command(context);
+            return -1;
+        };
+    }
+
+    Action<QueryContext> ParseCommand()
+    {
+        if (Accept("USE"))
+        {
+            string database = ParseName();
+            return context => Sql.Use(context, database);
+        }
+        if (Accept("EXEC") || Accept("EXECUTE"))
+            return ParseExecute();
+        if (Accept("CREATE"))
+            return ParseCreate();
+        if (Accept("ALTER"))
+            return ParseAlter();
+        if (Is("GRANT") || Is("DENY"))
+            return ParseGrant();
+        throw SyntaxError();
+    }
+
+    bool At(TokenKind kind) => Current.Kind == kind;
+
+    string TextAhead(int offset) => position + offset < tokens.Count ? tokens[position + offset].Text : "";
+
+    string Take() => tokens[position++].Text;
+
+    bool Is(string word) => (Current.Kind is TokenKind.Identifier or TokenKind.Operator) && string.Equals(Current.Text, word, StringComparison.OrdinalIgnoreCase);
+
+    bool Accept(string word)
+    {
+        if (!Is(word))
+            return false;
+        position++;
+        return true;
+    }
+
+    void Expect(string word)
+    {
+        if (!Accept(word))
+            throw SyntaxError();
+    }
+
+    SqlError SyntaxError()
+    {
+        Token near = At(TokenKind.End) && position > 0 ? tokens[position - 1] : Current;
+        return new SqlError(102, $"Incorrect syntax near '{near.Text}'.");
+    }
+
+    string ParseName()
+    {
+        if (!AtName)
+            throw SyntaxError();
+        return Take();
+    }
+
+    // A part left out, as in master..sysdatabases, is "".
+    List<string> ParseNameParts()
+    {
+        var parts = new List<string> { ParseName() };
+        while (Accept("."))
+            parts.Add(Is(".") ? "" : ParseName());
+        return parts;
+    }
+
+    List<T> ParseList<T>(Func<T> parseItem)
+    {
+        var items = new List<T> { parseItem() };
+        while (Accept(","))
+            items.Add(parseItem());
+        return items;
+    }
+
+    // EXEC procedure [argument, ...]; a named argument (@name = value) counts by position.
+    Action<QueryContext> ParseExecute()
+    {
+        string procedure = ParseNameParts().Last();
+        var arguments = new List<Expression>();
+        if (Current.Kind is TokenKind.String or TokenKind.Number or TokenKind.Variable)
+        {
+            arguments = ParseList(() =>
+            {
+                if (At(TokenKind.Variable) && TextAhead(1) == "=")
+                    position += 2;
+                return ParsePrimary();
+            });
+        }
+        return context => Sql.RunProcedure(context, procedure, arguments.Select(argument => Evaluator.Evaluate(context, argument)).ToList());
+    }
+
+    Action<QueryContext> ParseCreate()
+    {
+        if (Accept("DATABASE"))
+        {
+            string name = ParseName();
+            return context => context.Catalog.CreateDatabase(name);
+        }
+        if (Accept("LOGIN"))
+            return ParseCreateLogin();
+        if (Accept("USER"))
+        {
+            string user = ParseName();
+            string login = user;
+            if (Accept("FOR") || Accept("FROM"))
+            {
+                Expect("LOGIN");
+                login = ParseName();
+            }
+            Dictionary<string, Expression> options = ParseOptions();
+            return context => context.Catalog.CreateUser(context.CurrentDatabase, user, login, Sql.OptionText(context, options, "DEFAULT_SCHEMA"));
+        }
+        bool role = Accept("ROLE");
+        if (role || Accept("SCHEMA"))
+        {
+            string name = ParseName();
+            string owner = Accept("AUTHORIZATION") ? ParseName() : null;
+            if (role)
+                return context => context.CurrentDatabase.CreateRole(name, owner);
+            return context => context.CurrentDatabase.CreateSchema(name, owner);
+        }
+        Expect("TABLE");
+        List<string> table = ParseNameParts();
+        // The catalog keeps only the table's name, not its columns.
+        if (!Is("("))
+            throw SyntaxError();
+        int depth = 0;
+        do
+        {
+            if (At(TokenKind.End))
+                throw SyntaxError();
+            if (Is("("))
+                depth++;
+            else if (Is(")"))
+                depth--;
+            position++;
+        } while (depth > 0);
+        return context => context.Catalog.CreateTable(context.CurrentDatabase, table);
+    }
+
+    Action<QueryContext> ParseCreateLogin()
+    {
+        string name = ParseName();
+        bool windows = Accept("FROM");
+        if (windows)
+            Expect("WINDOWS");
+        Dictionary<string, Expression> options = ParseOptions();
+        if (!windows && !options.ContainsKey("PASSWORD"))
+            throw SyntaxError();
+        return context =>
+        {
+            string password = windows ? null : Sql.OptionText(context, options, "PASSWORD");
+            string defaultDatabase = Sql.OptionText(context, options, "DEFAULT_DATABASE");
+            context.Catalog.CreateLogin(name, windows ? "U" : "S", password, defaultDatabase);
+        };
+    }
+
+    // [WITH name = value [HASHED] [MUST_CHANGE], ...]
+    Dictionary<string, Expression> ParseOptions()
+    {
+        var options = new Dictionary<string, Expression>(StringComparer.OrdinalIgnoreCase);
+        if (!Accept("WITH"))
+            return options;
+        do
+        {
+            string name = ParseName();
+            Expect("=");
+            options[name] = ParsePrimary();
+            Accept("HASHED");
+            Accept("MUST_CHANGE");
+        } while (Accept(","));
+        return options;
+    }
+
+    Action<QueryContext> ParseAlter()
+    {
+        if (Accept("LOGIN"))
+        {
+            string name = ParseName();
+            bool disable = !Accept("ENABLE");
+            if (disable)
+                Expect("DISABLE");
+            return context => context.Catalog.AlterLogin(name, disable);
+        }
+        Expect("AUTHORIZATION");
+        Expect("ON");
+        Expect("SCHEMA");
+        Expect("::");
+        string schema = ParseName();
+        Expect("TO");
+        string principal = ParseName();
+        return context => context.CurrentDatabase.AlterSchemaOwner(schema, principal);
+    }
+
+    // GRANT|DENY permission, ... [ON [class::]securable] TO principal, ... [WITH GRANT OPTION]
+    // [CASCADE] [AS principal]
+    Action<QueryContext> ParseGrant()
+    {
+        bool deny = Accept("DENY");
+        if (!deny)
+            Expect("GRANT");
+        List<string> permissions = ParseList(() =>
+        {
+            var words = new List<string>();
+            while (At(TokenKind.Identifier) && !Is("ON") && !Is("TO"))
+                words.Add(Take().ToUpperInvariant());
+            if (words.Count == 0)
+                throw SyntaxError();
+            return string.Join(" ", words);
+        });
+        string securableClass = null;
+        List<string> securable = null;
+        if (Accept("ON"))
+        {
+            securableClass = "OBJECT";
+            if (TextAhead(1) == "::")
+            {
+                securableClass = ParseName().ToUpperInvariant();
+                position++;
+                if (securableClass is not ("OBJECT" or "SCHEMA" or "DATABASE"))
+                    throw new SqlError(102, $"Incorrect syntax near '{securableClass}'.");
+            }
+            securable = ParseNameParts();
+        }
+        Expect("TO");
+        List<string> principals = ParseList(ParseName);
+        bool withGrantOption = Accept("WITH");
+        if (withGrantOption)
+        {
+            Expect("GRANT");
+            Expect("OPTION");
+        }
+        Accept("CASCADE");
+        if (Accept("AS"))
+            ParseName();
+        return context =>
+        {
+            foreach (string principal in principals)
+            {
+                foreach (string permission in permissions)
+                    context.Catalog.Grant(context.CurrentDatabase, permission, securableClass, securable, principal, deny, withGrantOption);
+            }
+        };
+    }
+
+    // SELECT item, ... [FROM table [alias] [[INNER] JOIN table [alias] ON condition] ...] [WHERE condition]
+    SelectStatement ParseSelect()
+    {
+        Expect("SELECT");
+        var select = new SelectStatement();
+        select.Items.AddRange(ParseList(ParseSelectItem));
+        if (Accept("FROM"))
+        {
             do
             {
-                E e;
-                if (Acc("*")) e = new E { K = '*' };
-                else if ((P.K == 'i' || P.K == 'q') && S(1) == "." && S(2) == "*") { e = new E { K = '*', Q = P.S }; i += 3; }
-                else e = Expr();
-                string a = null;
-                if (e.K != '*' && (Acc("AS") || P.K == 's' || Word)) { if (P.K != 's' && !Word) throw Syn(); a = t[i++].S; }
-                s.Items.Add(e); s.Als.Add(a);
-            } while (Acc(","));
-            if (Acc("FROM"))
-                do
+                var table = new TableReference { Name = ParseNameParts() };
+                Accept("AS");
+                table.Alias = AtName ? Take() : null;
+                if (select.From.Count > 0)
                 {
-                    s.Tabs.Add(Parts()); Acc("AS"); s.TAl.Add(Word ? t[i++].S : null);
-                    if (s.Tabs.Count > 1) { Exp("ON"); s.On.Add(Expr()); } else s.On.Add(null);
-                } while (Acc("JOIN") || Acc("INNER") && Is("JOIN") && Acc("JOIN"));
-            if (Acc("WHERE")) s.Where = Expr();
-            if (Acc("ORDER"))
-            {
-                Exp("BY");
-                do { s.Ord.Add(Expr()); bool d = Acc("DESC"); if (!d) Acc("ASC"); s.Desc.Add(d); } while (Acc(","));
-            }
-            return s;
+                    Expect("ON");
+                    table.JoinCondition = ParseExpression();
+                }
+                select.From.Add(table);
+            } while (AcceptJoin());
         }
+        if (Accept("WHERE"))
+            select.Where = ParseExpression();
+        return select;
+    }
 
-        static E Bin(string op, E l, E r) => new E { K = 'b', N = op, A = { l, r } };
-        static E Neg(E e) => new E { K = '!', A = { e } };
-        E Expr() { var l = AndE(); while (Acc("OR")) l = Bin("OR", l, AndE()); return l; }
-        E AndE() { var l = NotE(); while (Acc("AND")) l = Bin("AND", l, NotE()); return l; }
-        E NotE() => Acc("NOT") ? Neg(NotE()) : CmpE();
-
-        E CmpE()
+    SelectItem ParseSelectItem()
+    {
+        if (Accept("*"))
+            return new SelectItem { Expression = new Expression { Kind = ExpressionKind.Star } };
+        if ((Current.Kind is TokenKind.Identifier or TokenKind.QuotedIdentifier) && TextAhead(1) == "." && TextAhead(2) == "*")
         {
-            var l = Prim();
-            if (P.K == 'o' && new[] { "=", "<>", "!=", "<", ">", "<=", ">=" }.Contains(P.S)) { var op = t[i++].S; return Bin(op, l, Prim()); }
-            if (Acc("IS")) { bool n = Acc("NOT"); Exp("NULL"); var e = new E { K = 'n', A = { l } }; return n ? Neg(e) : e; }
-            bool not = Acc("NOT"); E r;
-            if (Acc("IN")) { Exp("("); r = new E { K = 'i', A = { l } }; do r.A.Add(Prim()); while (Acc(",")); Exp(")"); }
-            else if (not) throw Syn();
-            else return l;
-            return not ? Neg(r) : r;
+            var star = new Expression { Kind = ExpressionKind.Star, Qualifier = Take() };
+            position += 2;
+            return new SelectItem { Expression = star };
         }
-
-        E Prim()
+        var item = new SelectItem { Expression = ParseExpression() };
+        if (Accept("AS") || At(TokenKind.String) || AtName)
         {
-            var k = P;
-            if (k.K == 's' || k.K == 'n') { i++; return new E { K = 'l', V = k.V ?? k.S }; }
-            if (k.K == 'v') { i++; return new E { K = 'p', N = k.S }; }
-            if (Acc("NULL")) return new E { K = 'l' };
-            if (Acc("(")) { var e = Expr(); Exp(")"); return e; }
-            if (Acc("CAST"))
-            {
-                Exp("("); var e = new E { K = 'f', N = "CAST", A = { Expr() }, V = 30 }; Exp("AS"); e.Q = Name().ToLowerInvariant();
-                if (Acc("(")) { e.V = Acc("max") ? int.MaxValue : P.K == 'n' ? Convert.ToInt32(t[i++].V) : throw Syn(); Exp(")"); }
-                Exp(")"); return e;
-            }
-            if (k.K == 'i' && S(1) == "(")
-            {
-                i += 2; var f = new E { K = 'f', N = k.S.ToUpperInvariant() };
-                if (!Is(")")) do f.A.Add(Expr()); while (Acc(","));
-                Exp(")"); return f;
-            }
-            var n2 = Parts(); if (n2.Count > 2) throw Syn();
-            return new E { K = 'c', N = n2.Last(), Q = n2.Count > 1 ? n2[0] : null };
+            if (!At(TokenKind.String) && !AtName)
+                throw SyntaxError();
+            item.Alias = Take();
         }
+        return item;
+    }
 
-        static char TypeOf(object v) => v is int || v is short || v is byte ? 'i' : v is long ? 'l' : v is bool ? 'b' : v is byte[] ? 'x' : 's';
+    bool AcceptJoin()
+    {
+        if (!Accept("INNER"))
+            return Accept("JOIN");
+        Expect("JOIN");
+        return true;
+    }
 
-        static Func<object[][], object> Bind(Ctx x, E e, List<Src> src, out char ty)
+    static Expression Binary(string operation, Expression left, Expression right) => new() { Kind = ExpressionKind.Binary, Name = operation, Arguments = { left, right } };
+
+    Expression ParseExpression()
+    {
+        Expression left = ParseAnd();
+        while (Accept("OR"))
+            left = Binary("OR", left, ParseAnd());
+        return left;
+    }
+
+    Expression ParseAnd()
+    {
+        Expression left = ParseComparison();
+        while (Accept("AND"))
+            left = Binary("AND", left, ParseComparison());
+        return left;
+    }
+
+    Expression ParseComparison()
+    {
+        Expression left = ParsePrimary();
+        if (At(TokenKind.Operator) && (Current.Text == "=" || Current.Text == "<>"))
+            return Binary(Take(), left, ParsePrimary());
+        if (!Accept("IN"))
+            return left;
+        Expect("(");
+        var test = new Expression { Kind = ExpressionKind.In, Arguments = { left } };
+        test.Arguments.AddRange(ParseList(ParsePrimary));
+        Expect(")");
+        return test;
+    }
+
+    Expression ParsePrimary()
+    {
+        if (Current.Kind is TokenKind.String or TokenKind.Number)
+            return new Expression { Kind = ExpressionKind.Literal, Value = tokens[position++].Value };
+        if (At(TokenKind.Variable))
+            return new Expression { Kind = ExpressionKind.Parameter, Name = Take() };
+        if (Accept("NULL"))
+            return new Expression { Kind = ExpressionKind.Literal };
+        if (Accept("("))
         {
-            ty = 'b';
-            switch (e.K)
+            Expression inner = ParseExpression();
+            Expect(")");
+            return inner;
+        }
+        if (Accept("CAST"))
+            return ParseCast();
+        if (At(TokenKind.Identifier) && TextAhead(1) == "(")
+        {
+            var function = new Expression { Kind = ExpressionKind.Function, Name = Take().ToUpperInvariant() };
+            Expect("(");
+            if (!Is(")"))
+                function.Arguments.AddRange(ParseList(ParseExpression));
+            Expect(")");
+            return function;
+        }
+        List<string> parts = ParseNameParts();
+        if (parts.Count > 2)
+            throw SyntaxError();
+        return new Expression { Kind = ExpressionKind.Column, Name = parts.Last(), Qualifier = parts.Count > 1 ? parts[0] : null };
+    }
+
+    // CAST(expression AS type[(length|max)]); the length is 30 by default.
+    Expression ParseCast()
+    {
+        Expect("(");
+        var cast = new Expression { Kind = ExpressionKind.Cast, CastLength = 30, Arguments = { ParseExpression() } };
+        Expect("AS");
+        cast.CastType = ParseName().ToLowerInvariant();
+        if (Accept("("))
+        {
+            if (Accept("max"))
+                cast.CastLength = int.MaxValue;
+            else if (At(TokenKind.Number))
+                cast.CastLength = Convert.ToInt32(tokens[position++].Value);
+            else
+                throw SyntaxError();
+            Expect(")");
+        }
+        Expect(")");
+        return cast;
+    }
+}
+
+class SelectStatement
+{
+    public readonly List<SelectItem> Items = new();
+    public readonly List<TableReference> From = new();
+    public Expression Where;
+
+    public long Execute(QueryContext context)
+    {
+        var sources = new List<Source>();
+        var evaluator = new Evaluator(context, sources);
+        // Each combined row holds one row of every table joined so far.
+        var rows = new List<object[][]> { new object[0][] };
+        foreach (TableReference reference in From)
+        {
+            Table table = context.Catalog.FindView(reference.Name, context.Session.Database) ?? throw new SqlError(208, $"Invalid object name '{string.Join(".", reference.Name)}'.");
+            sources.Add(new Source { Alias = reference.Alias ?? reference.Name.Last(), Table = table });
+            RowValue condition = reference.JoinCondition == null ? null : evaluator.Compile(reference.JoinCondition, out _);
+            rows = rows.SelectMany(combined => table.Rows.Select(row => combined.Concat(new[] { row }).ToArray()))
+                .Where(combined => condition == null || condition(combined) is true)
+                .ToList();
+        }
+        if (Where != null)
+        {
+            RowValue where = evaluator.Compile(Where, out _);
+            rows = rows.Where(combined => where(combined) is true).ToList();
+        }
+        var names = new List<string>();
+        var types = new List<ColumnType>();
+        var values = new List<RowValue>();
+        foreach (SelectItem item in Items)
+        {
+            Expression expression = item.Expression;
+            if (expression.Kind != ExpressionKind.Star)
             {
-                case 'l': { var v = e.V; ty = TypeOf(v); return r => v; }
-                case 'p':
-                    {
-                        if (!x.P.TryGetValue(e.N, out var v)) throw Err(137, $"Must declare the scalar variable \"{e.N}\".");
-                        ty = TypeOf(v); return r => v;
-                    }
-                case 'c':
-                    {
-                        if (e.Q != null && !src.Any(s => Catalog.Eq(s.Alias, e.Q))) throw Err(4104, $"The multi-part identifier \"{e.Q}.{e.N}\" could not be bound.");
-                        int si = -1, ci = -1;
-                        for (int k = 0; k < src.Count; k++)
-                        {
-                            int c = e.Q != null && !Catalog.Eq(src[k].Alias, e.Q) ? -1 : Array.FindIndex(src[k].T.Cols, n => Catalog.Eq(n, e.N));
-                            if (c < 0) continue;
-                            if (si >= 0) throw Err(209, $"Ambiguous column name '{e.N}'.");
-                            si = k; ci = c;
-                        }
-                        if (si < 0) throw Err(207, $"Invalid column name '{e.N}'.");
-                        ty = src[si].T.Types[ci]; return r => r[si][ci];
-                    }
-                case 'f': return Func(x, e, src, out ty);
-                case 'i':
-                    {
-                        var l = e.A.Select(a => Bind(x, a, src, out _)).ToList();
-                        return r => { var v = l[0](r); return v == null ? null : (object)l.Skip(1).Any(f => Cmp(v, f(r)) == 0); };
-                    }
-                case 'n': { var f = Bind(x, e.A[0], src, out _); return r => f(r) == null; }
-                case '!': { var f = Bind(x, e.A[0], src, out _); return r => f(r) is bool b ? !b : (object)null; }
+                values.Add(evaluator.Compile(expression, out ColumnType type));
+                types.Add(type);
+                names.Add(item.Alias ?? (expression.Kind == ExpressionKind.Column ? expression.Name : ""));
+                continue;
             }
-            var fa = Bind(x, e.A[0], src, out _); var fb = Bind(x, e.A[1], src, out _); var op = e.N.ToUpperInvariant();
-            if (op == "AND") return r => { object a = fa(r), b = fb(r); return a is false || b is false ? false : a is true && b is true ? (object)true : null; };
-            if (op == "OR") return r => { object a = fa(r), b = fb(r); return a is true || b is true ? true : a is false && b is false ? (object)false : null; };
-            return r =>
+            int before = values.Count;
+            for (int sourceIndex = 0; sourceIndex < sources.Count; sourceIndex++)
             {
-                var c = Cmp(fa(r), fb(r)); if (c == null) return null; int v = c.Value;
-                switch (op) { case "=": return v == 0; case "<": return v < 0; case ">": return v > 0; case "<=": return v <= 0; case ">=": return v >= 0; default: return v != 0; }
+                Table table = sources[sourceIndex].Table;
+                if (expression.Qualifier != null && !SqlValue.Equal(sources[sourceIndex].Alias, expression.Qualifier))
+                    continue;
+                for (int columnIndex = 0; columnIndex < table.Columns.Length; columnIndex++)
+                {
+                    names.Add(table.Columns[columnIndex]);
+                    types.Add(table.Types[columnIndex]);
+                    values.Add(Evaluator.ReadColumn(sourceIndex, columnIndex));
+                }
+            }
+            if (values.Count == before)
+                throw new SqlError(4104, $"The multi-part identifier \"{expression.Qualifier}\" could not be bound.");
+        }
+        List<object[]> result = rows.Select(combined => values.Select(value => value(combined)).ToArray()).ToList();
+        context.Output?.SendRows(names.ToArray(), types.ToArray(), result);
+        return result.Count;
+    }
+}
+
+/// <summary>
+/// Compiles expressions over a query's sources; a comparison with NULL is neither true nor false.
+/// </summary>
+class Evaluator
+{
+    readonly QueryContext context;
+    readonly List<Source> sources;
+
+    public Evaluator(QueryContext context, List<Source> sources)
+    {
+        this.context = context;
+        this.sources = sources;
+    }
+
+    public static object Evaluate(QueryContext context, Expression expression) => new Evaluator(context, new List<Source>()).Compile(expression, out _)(new object[0][]);
+
+    public RowValue Compile(Expression expression, out ColumnType type)
+    {
+        type = ColumnType.Bit; // of IN, AND, OR and comparisons
+        switch (expression.Kind)
+        {
+            case ExpressionKind.Literal:
+                object literal = expression.Value;
+                type = SqlValue.TypeOf(literal);
+                return row => literal;
+            case ExpressionKind.Parameter:
+                if (!context.Parameters.TryGetValue(expression.Name, out object parameter))
+                    throw new SqlError(137, $"Must declare the scalar variable \"{expression.Name}\".");
+                type = SqlValue.TypeOf(parameter);
+                return row => parameter;
+            case ExpressionKind.Column:
+                return CompileColumn(expression, out type);
+        }
+        RowValue[] arguments = expression.Arguments.Select(argument => Compile(argument, out _)).ToArray();
+        switch (expression.Kind)
+        {
+            case ExpressionKind.Function:
+                return CompileFunction(expression, arguments, out type);
+            case ExpressionKind.Cast:
+                return CompileCast(expression, arguments[0], out type);
+            case ExpressionKind.In:
+                return row =>
+                {
+                    object value = arguments[0](row);
+                    if (value == null)
+                        return null;
+                    return arguments.Skip(1).Any(argument => SqlValue.Compare(value, argument(row)) == 0);
+                };
+        }
+        return CompileBinary(expression.Name, arguments[0], arguments[1]);
+    }
+
+    public static RowValue ReadColumn(int sourceIndex, int columnIndex) => row => row[sourceIndex][columnIndex];
+
+    RowValue CompileColumn(Expression column, out ColumnType type)
+    {
+        string qualifier = column.Qualifier;
+        if (qualifier != null && !sources.Any(source => SqlValue.Equal(source.Alias, qualifier)))
+            throw new SqlError(4104, $"The multi-part identifier \"{qualifier}.{column.Name}\" could not be bound.");
+        int sourceIndex = -1;
+        int columnIndex = -1;
+        for (int k = 0; k < sources.Count; k++)
+        {
+            if (qualifier != null && !SqlValue.Equal(sources[k].Alias, qualifier))
+                continue;
+            int found = Array.FindIndex(sources[k].Table.Columns, name => SqlValue.Equal(name, column.Name));
+            if (found < 0)
+                continue;
+            if (sourceIndex >= 0)
+                throw new SqlError(209, $"Ambiguous column name '{column.Name}'.");
+            sourceIndex = k;
+            columnIndex = found;
+        }
+        if (sourceIndex < 0)
+            throw new SqlError(207, $"Invalid column name '{column.Name}'.");
+        type = sources[sourceIndex].Table.Types[columnIndex];
+        return ReadColumn(sourceIndex, columnIndex);
+    }
+
+    // AND, OR, = or <>; both sides are always evaluated.
+    static RowValue CompileBinary(string operation, RowValue left, RowValue right)
+    {
+        if (operation == "AND")
+            return row => And(left(row), right(row));
+        if (operation == "OR")
+            return row => Or(left(row), right(row));
+        bool equal = operation == "=";
+        return row =>
+        {
+            int? comparison = SqlValue.Compare(left(row), right(row));
+            if (comparison == null)
+                return null;
+            return (comparison == 0) == equal;
+        };
+    }
+
+    static object And(object left, object right)
+    {
+        if (left is false || right is false)
+            return false;
+        if (left is true && right is true)
+            return true;
+        return null;
+    }
+
+    static object Or(object left, object right)
+    {
+        if (left is true || right is true)
+            return true;
+        if (left is false && right is false)
+            return false;
+        return null;
+    }
+
+    static RowValue UnlessNull(RowValue operand, Func<object, object> convert) => row =>
+    {
+        object value = operand(row);
+        return value == null ? null : convert(value);
+    };
+
+    static RowValue CompileCast(Expression cast, RowValue operand, out ColumnType type)
+    {
+        string typeName = cast.CastType;
+        int length = cast.CastLength;
+        if (typeName.Contains("char") || typeName == "sysname")
+        {
+            type = ColumnType.NVarChar;
+            return UnlessNull(operand, value =>
+            {
+                string text = SqlValue.ToText(value);
+                return text.Length > length ? text.Substring(0, length) : text;
+            });
+        }
+        if (typeName == "bit")
+        {
+            type = ColumnType.Bit;
+            return UnlessNull(operand, value => SqlValue.ToNumber(value) != 0);
+        }
+        if (!typeName.EndsWith("int"))
+            throw new SqlError(243, $"Type {typeName} is not a defined system type.");
+        bool bigint = typeName == "bigint";
+        type = bigint ? ColumnType.BigInt : ColumnType.Int;
+        return UnlessNull(operand, value => bigint ? (object)(long)SqlValue.ToNumber(value) : (int)SqlValue.ToNumber(value));
+    }
+
+    RowValue CompileFunction(Expression function, RowValue[] arguments, out ColumnType type)
+    {
+        type = ColumnType.NVarChar;
+        if (function.Name == "LEFT")
+        {
+            RequireArguments(function, 2);
+            return row =>
+            {
+                string text = SqlValue.ToText(arguments[0](row));
+                object length = arguments[1](row);
+                if (text == null || length == null)
+                    return null;
+                return text.Substring(0, Math.Min(text.Length, (int)SqlValue.ToNumber(length)));
             };
         }
-
-        static Func<object[][], object> Func(Ctx x, E e, List<Src> src, out char ty)
+        if (function.Name != "SERVERPROPERTY")
+            throw new SqlError(195, $"'{function.Name}' is not a recognized built-in function name.");
+        RequireArguments(function, 1);
+        if (function.Arguments[0].Kind is not (ExpressionKind.Literal or ExpressionKind.Parameter))
+            throw new SqlError(8116, "Argument data type is invalid for argument 1 of serverproperty function.");
+        object property = SqlValue.ToText(arguments[0](null))?.ToLowerInvariant() switch
         {
-            var a = e.A.Select(z => Bind(x, z, src, out _)).ToArray(); ty = 's';
-            void N(int n) { if (a.Length != n) throw Err(174, $"The {e.N.ToLowerInvariant()} function requires {n} argument(s)."); }
-            switch (e.N)
+            "productversion" => context.Catalog.Version,
+            "engineedition" => 3,
+            "edition" => "Developer Edition (64-bit)",
+            "productlevel" => "RTM",
+            "servername" or "machinename" => Environment.MachineName,
+            _ => null
+        };
+        type = SqlValue.TypeOf(property);
+        return row => property;
+    }
+
+    static void RequireArguments(Expression function, int count)
+    {
+        if (function.Arguments.Count != count)
+            throw new SqlError(174, $"The {function.Name.ToLowerInvariant()} function requires {count} argument(s).");
+    }
+}
+
+/// <summary>
+/// How values convert and compare: text without case or trailing spaces, the rest as numbers.
+/// </summary>
+static class SqlValue
+{
+    public static ColumnType TypeOf(object value) => value switch
+    {
+        int or short or byte => ColumnType.Int,
+        long => ColumnType.BigInt,
+        bool => ColumnType.Bit,
+        byte[] => ColumnType.VarBinary,
+        _ => ColumnType.NVarChar // text, decimals and NULL
+    };
+
+    public static string ToText(object value) => value switch
+    {
+        null => null,
+        string text => text,
+        bool flag => flag ? "1" : "0",
+        byte[] bytes => "0x" + string.Concat(bytes.Select(b => b.ToString("X2"))),
+        _ => Convert.ToString(value, CultureInfo.InvariantCulture)
+    };
+
+    public static decimal ToNumber(object value)
+    {
+        if (value is byte[])
+            throw new SqlError(206, "Operand type clash: varbinary is incompatible with int");
+        if (value is not string text)
+            return Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+        if (decimal.TryParse(text.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out decimal number))
+            return number;
+        throw new SqlError(245, $"Conversion failed when converting the nvarchar value '{text}' to data type int.");
+    }
+
+    // null if either side is NULL.
+    public static int? Compare(object left, object right)
+    {
+        if (left == null || right == null)
+            return null;
+        if (left is string leftText && right is string rightText)
+            return string.Compare(leftText.TrimEnd(), rightText.TrimEnd(), StringComparison.OrdinalIgnoreCase);
+        if (left is byte[] leftBytes && right is byte[] rightBytes)
+        {
+            int difference = leftBytes.Zip(rightBytes, (a, b) => a - b).FirstOrDefault(d => d != 0);
+            return difference != 0 ? difference : leftBytes.Length - rightBytes.Length;
+        }
+        return ToNumber(left).CompareTo(ToNumber(right));
+    }
+
+    public static bool Equal(object left, object right) => Compare(left, right) == 0;
+}
+
+/// <summary>
+/// Runs batches and procedures.
+/// </summary>
+static class Sql
+{
+    /// <summary>
+    /// Parses the whole batch first, so a syntax error runs none of it. An error gets the line of the
+    /// statement it comes from.
+    /// </summary>
+    public static void Run(QueryContext context, string batch)
+    {
+        int line = 1;
+        try
+        {
+            var parser = new Parser(Lexer.Tokenize(batch));
+            var statements = new List<(int Line, Statement Statement)>();
+            while (!parser.AtEndOfBatch())
             {
-                case "CAST":
-                    {
-                        string tn = e.Q; int len = (int)e.V;
-                        if (tn.Contains("char") || tn == "sysname") return r => { var s = ToStr(a[0](r)); return s != null && s.Length > len ? s.Substring(0, len) : s; };
-                        if (tn == "bit") { ty = 'b'; return r => { var v = a[0](r); return v == null ? null : (object)(Num(v) != 0); }; }
-                        if (!tn.EndsWith("int")) throw Err(243, $"Type {tn} is not a defined system type.");
-                        bool big = tn == "bigint"; ty = big ? 'l' : 'i';
-                        return r => { var v = a[0](r); return v == null ? null : big ? (object)(long)Num(v) : (int)Num(v); };
-                    }
-                case "LEFT":
-                    N(2); return r => { var s = ToStr(a[0](r)); var n = a[1](r); return s == null || n == null ? null : s.Substring(0, Math.Min(s.Length, (int)Num(n))); };
-                case "SERVERPROPERTY":
-                    {
-                        N(1); if (e.A[0].K != 'l' && e.A[0].K != 'p') throw Err(8116, "Argument data type is invalid for argument 1 of serverproperty function.");
-                        object v = null;
-                        switch (ToStr(a[0](null))?.ToLowerInvariant())
-                        {
-                            case "productversion": v = x.C.Version; break;
-                            case "engineedition": v = 3; break;
-                            case "edition": v = "Developer Edition (64-bit)"; break;
-                            case "productlevel": v = "RTM"; break;
-                            case "servername": case "machinename": v = Environment.MachineName; break;
-                        }
-                        ty = TypeOf(v); return r => v;
-                    }
+                line = parser.CurrentLine;
+                statements.Add((line, parser.ParseStatement()));
             }
-            throw Err(195, $"'{e.N}' is not a recognized built-in function name.");
-        }
-
-        public static string ToStr(object v) => v == null ? null : v is string s ? s : v is bool b ? (b ? "1" : "0")
-            : v is byte[] x ? "0x" + string.Concat(x.Select(c => c.ToString("X2"))) : Convert.ToString(v, CultureInfo.InvariantCulture);
-
-        static decimal Num(object v)
-        {
-            if (v is byte[]) throw Err(206, "Operand type clash: varbinary is incompatible with int");
-            if (!(v is string s)) return Convert.ToDecimal(v, CultureInfo.InvariantCulture);
-            if (decimal.TryParse(s.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out var d)) return d;
-            throw Err(245, $"Conversion failed when converting the nvarchar value '{s}' to data type int.");
-        }
-
-        public static int? Cmp(object a, object b)
-        {
-            if (a == null || b == null) return null;
-            if (a is string s && b is string u) return string.Compare(s.TrimEnd(), u.TrimEnd(), StringComparison.OrdinalIgnoreCase);
-            if (a is byte[] p && b is byte[] q)
+            foreach ((int statementLine, Statement statement) in statements)
             {
-                for (int k = 0; k < Math.Min(p.Length, q.Length); k++) if (p[k] != q[k]) return p[k] - q[k];
-                return p.Length - q.Length;
+                line = statementLine;
+                long rowCount = statement(context);
+                context.Output?.SendDone(rowCount);
             }
-            return Num(a).CompareTo(Num(b));
         }
+        catch (SqlError error)
+        {
+            if (error.Line == 0)
+                error.Line = line;
+            throw;
+        }
+    }
+
+    public static void RunProcedure(QueryContext context, string name, List<object> arguments)
+    {
+        string Argument(int index)
+        {
+            if (index >= arguments.Count)
+                throw new SqlError(201, $"Procedure or function '{name}' expects parameter {index + 1}, which was not supplied.");
+            return SqlValue.ToText(arguments[index]);
+        }
+
+        switch (name.ToLowerInvariant())
+        {
+            case "sp_addsrvrolemember":
+                context.Catalog.AddServerRoleMember(Argument(0), Argument(1));
+                break;
+            case "sp_addrolemember":
+                context.CurrentDatabase.AddRoleMember(Argument(0), Argument(1));
+                break;
+            default:
+                throw new SqlError(2812, $"Could not find stored procedure '{name}'.");
+        }
+    }
+
+    // A bare name, as in DEFAULT_DATABASE = [Sales], stands for itself.
+    public static string OptionText(QueryContext context, Dictionary<string, Expression> options, string name)
+    {
+        if (!options.TryGetValue(name, out Expression option))
+            return null;
+        return option.Kind == ExpressionKind.Column ? option.Name : SqlValue.ToText(Evaluator.Evaluate(context, option));
+    }
+
+    public static void Use(QueryContext context, string name)
+    {
+        Database database = context.Catalog.FindDatabase(name) ?? throw new SqlError(911, $"Database '{name}' does not exist. Make sure that the name is entered correctly.");
+        string oldDatabase = context.Session.Database;
+        context.Session.Database = database.Name;
+        context.Output?.SendDatabaseChange(database.Name, oldDatabase);
     }
 }
