@@ -89,6 +89,28 @@ namespace SQLPermissionsExtractor.Tests
         }
 
         [Fact]
+        public void ScriptFollowsTheLoginTypeAndTheOptions()
+        {
+            Form_Dashboard dashboard = Choose(servers.Target, StandIns.TargetPassword, "plain_clone");
+            GlobalStatic.ApplyObjectLevelPermissions = false;
+            GlobalStatic.EnableLogin = false;
+            GlobalStatic.IncludeSchemaOwnership = false;
+            Ui.Raise(dashboard, "_CreateScriptBtn_Click");
+            string script = Ui.Find<TextBox>(dashboard, "syntaxEditor1").Text;
+            Assert.Contains("ALTER LOGIN [plain_clone] DISABLE;", script);
+            Assert.Contains("GRANT CREATE TABLE TO [plain_clone];", script);
+            Assert.DoesNotContain(" ON ", script);
+            Assert.DoesNotContain("ALTER AUTHORIZATION", script);
+
+            Ui.Find<ComboBox>(dashboard, "_SourcePrincipalCmBx").SelectedItem = "CORP\\jsmith";
+            Ui.Raise(dashboard, "_CreateScriptBtn_Click");
+            script = Ui.Find<TextBox>(dashboard, "syntaxEditor1").Text;
+            Assert.Contains("CREATE LOGIN [plain_clone] FROM WINDOWS WITH DEFAULT_DATABASE = [Sales];", script);
+            Assert.Contains("USE [HR];", script);
+            Assert.DoesNotContain("USE [Sales];", script);
+        }
+
+        [Fact]
         public void SaveWritesTheScriptToTheChosenFile()
         {
             Form_Dashboard dashboard = Choose(servers.Target, StandIns.TargetPassword, "saved_clone");
