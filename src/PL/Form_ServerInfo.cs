@@ -32,7 +32,7 @@ namespace SQLPermissionsExtractor.PL
         public Form_ServerInfo(List<ServerInfo> servers, ServerInfo selectedServer)
         {
             InitializeComponent();
-            this.servers = servers ?? new List<ServerInfo>();
+            this.servers = servers;
             _AuthenticationCmBx.Items.AddRange(AuthenticationTypeMethods.AuthenticationTypes);
             AuthenticationTypeEnum type = AuthenticationTypeEnum.SQLServerAuthentication;
             if (selectedServer != null)
