@@ -62,6 +62,7 @@ namespace SQLPermissionsExtractor.Tests
             ComboBox principals = Ui.Find<ComboBox>(dashboard, "_SourcePrincipalCmBx");
             Assert.Subset(Items(principals).ToHashSet(), new[] { "sa", "app_reader", "report_admin", "CORP\\jsmith" }.ToHashSet());
             Assert.DoesNotContain("sysadmin", Items(principals));
+            Assert.Contains("CORP\\jsmith", SQLhelper.GetDatabaseUsers((System.Data.SqlClient.SqlConnection)Ui.Field(dashboard, "_sourceServer"), "HR"));
 
             principals.SelectedItem = "report_admin";
             target = Ui.Find<ComboBox>(dashboard, "_TargetServerCmBx");

@@ -60,7 +60,7 @@ namespace SQLPermissionsExtractor.Utility
         private static string GetDatabaseRoles2005Query = "select * from {0}.sys.database_principals where [type] = 'R'";
 
         private static string GetDatabaseUsers2000Query = "select [name] from {0}.dbo.sysusers where [issqlrole] = 0";
-        private static string GetDatabaseUsers2005Query = "select * from {0}.sys.database_principals where [type] = 'S'";
+        private static string GetDatabaseUsers2005Query = "select * from {0}.sys.database_principals where [type] in ('S', 'U', 'G')";
 
         /// <summary>
         /// Only the first digit is kept. EngineEdition 5 gives 5, but a two-digit value such as 11
