@@ -108,6 +108,10 @@ namespace SQLPermissionsExtractor.Tests
             Assert.Contains("CREATE LOGIN [plain_clone] FROM WINDOWS WITH DEFAULT_DATABASE = [Sales];", script);
             Assert.Contains("USE [HR];", script);
             Assert.DoesNotContain("USE [Sales];", script);
+
+            Ui.Find<TextBox>(dashboard, "_TargetPrincipalTxBx").Text = "";
+            Ui.Raise(dashboard, "_TargetPrincipalTxBx_Leave");
+            Assert.Equal(new[] { "Failed to validate target" }, Ui.Answering(() => Ui.Raise(dashboard, "_CreateScriptBtn_Click")));
         }
 
         [Fact]

@@ -53,6 +53,7 @@ namespace SQLPermissionsExtractor.Tests
             ComboBox target = Ui.Find<ComboBox>(dashboard, "_TargetServerCmBx");
             target.SelectedIndex = 1;
             Assert.Equal(new[] { "Failed to validate source" }, Ui.Answering(() => Ui.Raise(dashboard, "_TargetServerCmBx_SelectionChangeCommitted")));
+            Ui.Raise(dashboard, "Btnoptions_Click");
 
             dashboard = Ui.Start();
             ComboBox source = Ui.Find<ComboBox>(dashboard, "_SourceServerCmBx");

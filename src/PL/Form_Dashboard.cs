@@ -361,7 +361,8 @@ namespace SQLPermissionsExtractor.PL
 
         private void Btnoptions_Click(object sender, EventArgs e)
         {
-            // Expects a source principal to be selected.
+            // Expects a source principal to be selected, and opens nothing without one.
+            if (_SourcePrincipalCmBx.SelectedItem == null) return;
             Form_Options f = new Form_Options(SourceServer, _SourcePrincipalCmBx.SelectedItem.ToString(), false);
             f.Show();
         }
@@ -917,7 +918,7 @@ namespace SQLPermissionsExtractor.PL
 
         private bool ValidateTargetPrincipal()
         {
-            if (String.IsNullOrEmpty(_TargetPrincipalTxBx.Text))
+            if (String.IsNullOrEmpty(_TargetPrincipalTxBx.Text) || _TargetPrincipalTxBx.Text == lblNewPrincipalName)
             {
                 MessageBox.Show(this, "Please specify a name for the target principal.", "Failed to validate target", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
