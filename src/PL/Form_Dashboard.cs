@@ -151,11 +151,18 @@ namespace SQLPermissionsExtractor.PL
                 CloneResults results = UserCloneHelper.GetCloneScript(serverInformation, _SourcePrincipalCmBx.SelectedItem.ToString(), GetCloneOptions(), worker);
                 if (!results.IsRequestSuccessful)
                 {
-                    // Only the version combination error is reported. Any other failure leaves the
-                    // editor empty, so the block below does not enable Execute or Save.
+                    // The version combination error has its own message; any other failure is
+                    // logged and shown. The editor stays empty, so the block below does not enable
+                    // Execute or Save.
                     if (results.CloningException != null && results.CloningException.Message == ProductConstants.ErrorVersionCombinationNotSupported)
                     {
                         MessageBox.Show(this, "SQL Permissions Extractor was not able to create the SQL script. This may be because the versions of the selected Source and Target instances do not allow the migration of the selected user permissions.", "Unsupported version selected", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    }
+                    else if (results.CloningException != null)
+                    {
+                        Log.Error(results.CloningException);
+                        string msg = string.Format("An error occurred when creating script: {0}{0}{1}", Environment.NewLine, results.CloningException.Message);
+                        MessageBox.Show(this, msg, "Failed to create script", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
                 }
                 else
@@ -258,11 +265,17 @@ namespace SQLPermissionsExtractor.PL
 
         /// <summary>
         /// The designer wires this to SelectedIndexChanged, so it also runs when the selection
-        /// changes from code. It enables Create only when a target server text is shown and a name
+        /// changes from code. It lists the target's databases when the target was chosen before
+        /// any principal, and enables Create only when a target server text is shown and a name
         /// is present.
         /// </summary>
         private void _SourcePrincipalCmBx_SelectionChangeCommitted(object sender, EventArgs e)
         {
+            if (_SourcePrincipalCmBx.SelectedItem != null && _TargetDatabaseCmBx.Items.Count == 0
+                && TargetServer != null && TargetServer.State == ConnectionState.Open)
+            {
+                PopulateTargetDatabaseCmBx(TargetServer);
+            }
             if (_TargetServerCmBx.Text != lblSelectServer
                 && !String.IsNullOrEmpty(_TargetPrincipalTxBx.Text) && !String.IsNullOrWhiteSpace(_TargetPrincipalTxBx.Text))
             {
@@ -288,6 +301,7 @@ namespace SQLPermissionsExtractor.PL
                         // again keeps the connection and skips the setter's resets.
                         if (String.Compare(selected.ServerName, SourceServer.DataSource, true) != 0)
                         {
+                            SourceServer.Dispose();
                             SourceServer = SQLhelper.GetConnection(selected);
                         }
                     }
@@ -337,6 +351,7 @@ namespace SQLPermissionsExtractor.PL
                     {
                         if (String.Compare(selected.ServerName, TargetServer.DataSource, true) != 0)
                         {
+                            TargetServer.Dispose();
                             TargetServer = SQLhelper.GetConnection(selected);
                         }
                     }
@@ -736,8 +751,9 @@ namespace SQLPermissionsExtractor.PL
             using (Log.InfoCall())
             {
                 // Needs a source principal first. ValidateSourcePrincipal shows an error box when
-                // none is chosen, and the existing list is then left untouched. The databases are
-                // read from the target connection for the source principal's name.
+                // none is chosen, and the existing list is then left untouched until a principal
+                // is chosen. The databases are read from the target connection for the source
+                // principal's name.
                 if (ValidateSourcePrincipal() && SQLhelper.ConnectionReady(conn))
                 {
 
