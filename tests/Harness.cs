@@ -155,6 +155,12 @@ namespace SQLPermissionsExtractor.Tests
             finally
             {
                 timer.Dispose();
+                // Disposed here: Mono's finalizer would dispose them on its own thread and lay out
+                // their owner there, which can bring the test run down.
+                foreach (Form form in handled)
+                {
+                    form.Dispose();
+                }
             }
             if (failure != null)
             {
