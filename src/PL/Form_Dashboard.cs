@@ -593,9 +593,7 @@ namespace SQLPermissionsExtractor.PL
                 }
 
             }
-            ProcessStartInfo sInfo = new ProcessStartInfo();
-            sInfo.FileName = "http://community.example/forums/forum/free-tool-forums/sql-permissions-extractor/";
-            Process.Start(browser, sInfo.FileName);
+            Process.Start(browser, "http://community.example/forums/forum/free-tool-forums/sql-permissions-extractor/");
         }
 
         private void linkLabel2_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
@@ -1033,7 +1031,7 @@ namespace SQLPermissionsExtractor.PL
         /// </summary>
         private void _TargetPrincipalTxBx_TextChanged(object sender, EventArgs e)
         {
-            if (_TargetServerCmBx.Text != "Select a server" && _SourcePrincipalCmBx.Text != lblSelectPrincipal)
+            if (_TargetServerCmBx.Text != lblSelectServer && _SourcePrincipalCmBx.Text != lblSelectPrincipal)
             {
                 _CreateScriptBtn.Enabled = true;
                 _CreateScriptBtn.BackColor = Color.Gainsboro;
