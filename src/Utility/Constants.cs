@@ -142,13 +142,9 @@ namespace SQLPermissionsExtractor.Utility
                 }
             }
 
-            var startInfo = new ProcessStartInfo
-            {
-                FileName = link,
-            };
             // Starts the chosen executable with the link as its command-line argument rather than
-            // shell-opening the link. startInfo only carries the link string.
-            Process.Start(browserPath, startInfo.FileName);
+            // shell-opening the link.
+            Process.Start(browserPath, link);
         }
     }
 }
