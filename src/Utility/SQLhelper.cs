@@ -66,7 +66,7 @@ namespace SQLPermissionsExtractor.Utility
         /// Only the first digit is kept. EngineEdition 5 gives 5, but a two-digit value such as 11
         /// gives 1.
         /// </summary>
-        private static string GetSqlServerEdition = "SELECT Left(cast(SERVERPROPERTY('EngineEdition') as varchar), 1) as 'edition'";
+        private static string GetServerEditionQuery = "SELECT Left(cast(SERVERPROPERTY('EngineEdition') as varchar), 1) as 'edition'";
 
         #endregion
         #region Methods
@@ -191,7 +191,7 @@ namespace SQLPermissionsExtractor.Utility
                         {
                             // A null parameter value would not be sent at all, so null is replaced
                             // by an empty string.
-                            command.Parameters.AddWithValue("@table", (object)table ?? string.Empty);
+                            command.Parameters.AddWithValue("@table", table ?? string.Empty);
                             using (SqlDataReader reader = command.ExecuteReader())
                             {
                                 if (reader.HasRows)
@@ -337,7 +337,7 @@ namespace SQLPermissionsExtractor.Utility
                 {
                     using (SqlCommand command = new SqlCommand(IsSQL2000DBQuery, conn))
                     {
-                        command.Parameters.AddWithValue("@database", (object)database ?? string.Empty);
+                        command.Parameters.AddWithValue("@database", database ?? string.Empty);
                         using (SqlDataReader reader = command.ExecuteReader())
                         {
                             if (reader.HasRows)
@@ -679,7 +679,7 @@ namespace SQLPermissionsExtractor.Utility
         /// </summary>
         public static int GetServerEdition(SqlConnection conn)
         {
-            using (log.InfoCall(string.Format("IsSQLAzureSqlServer - {0}", conn.DataSource)))
+            using (log.InfoCall(string.Format("GetServerEdition - {0}", conn.DataSource)))
             {
                 int edition = -1;
 
@@ -688,7 +688,7 @@ namespace SQLPermissionsExtractor.Utility
 
                 try
                 {
-                    using (SqlCommand command = new SqlCommand(GetSqlServerEdition, conn))
+                    using (SqlCommand command = new SqlCommand(GetServerEditionQuery, conn))
                     {
                         using (SqlDataReader reader = command.ExecuteReader())
                         {
