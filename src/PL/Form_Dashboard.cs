@@ -48,10 +48,10 @@ namespace SQLPermissionsExtractor.PL
 
         private SqlConnection _sourceServer;
         /// <summary>
-        /// Setting this property has side effects. It refreshes through PopulateSourceDatabaseCmBx,
-        /// re-adds the principal type only when none is chosen, always empties the source principal
-        /// list, and clears currentSourceSelection. Any caller that needs currentSourceSelection
-        /// must set it after assigning this property.
+        /// Setting this property has side effects. It closes the connection it replaces, refreshes
+        /// through PopulateSourceDatabaseCmBx, re-adds the principal type only when none is chosen,
+        /// always empties the source principal list, and clears currentSourceSelection. Any caller
+        /// that needs currentSourceSelection must set it after assigning this property.
         /// </summary>
         private SqlConnection SourceServer
         {
@@ -61,6 +61,7 @@ namespace SQLPermissionsExtractor.PL
             }
             set
             {
+                _sourceServer?.Dispose();
                 _sourceServer = value;
                 PopulateSourceDatabaseCmBx(_sourceServer);
                 // clear the source principal type dropdown and add in server login only
@@ -74,8 +75,9 @@ namespace SQLPermissionsExtractor.PL
         }
         private SqlConnection _targetServer;
         /// <summary>
-        /// Setting this property reloads the target database list and clears the new principal
-        /// name. Connecting to a different target therefore discards a name the user already typed.
+        /// Setting this property closes the connection it replaces, reloads the target database
+        /// list and clears the new principal name. Connecting to a different target therefore
+        /// discards a name the user already typed.
         /// </summary>
         private SqlConnection TargetServer
         {
@@ -85,6 +87,7 @@ namespace SQLPermissionsExtractor.PL
             }
             set
             {
+                _targetServer?.Dispose();
                 _targetServer = value;
                 PopulateTargetDatabaseCmBx(_targetServer);
                 ResetTargetPrincipalTxBx();
@@ -301,7 +304,6 @@ namespace SQLPermissionsExtractor.PL
                         // again keeps the connection and skips the setter's resets.
                         if (String.Compare(selected.ServerName, SourceServer.DataSource, true) != 0)
                         {
-                            SourceServer.Dispose();
                             SourceServer = SQLhelper.GetConnection(selected);
                         }
                     }
@@ -351,7 +353,6 @@ namespace SQLPermissionsExtractor.PL
                     {
                         if (String.Compare(selected.ServerName, TargetServer.DataSource, true) != 0)
                         {
-                            TargetServer.Dispose();
                             TargetServer = SQLhelper.GetConnection(selected);
                         }
                     }
